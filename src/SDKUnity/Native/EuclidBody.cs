@@ -127,7 +127,7 @@ internal class EuclidBody : IDisposable
 
     private static Vector2 _getCanvasSize( IntPtr handle )
     {
-        NativeInterface.ecdVector2_t cv;
+        NativeInterface.ecdSize_t cv;
         cv = NativeInterface.ecdGetCanvasSizeStatic( handle );
         return cv;
     }

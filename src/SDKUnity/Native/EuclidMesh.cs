@@ -1,4 +1,3 @@
-using live2d.Euclid.api.SoftBoundary;
 using live2d.Euclid.SDKUnity.Graphics;
 using System;
 using System.Collections.Generic;
@@ -261,6 +260,31 @@ namespace live2d.Euclid.SDKUnity.Native
             // The block is shared by every property this class sets, so these mask values stay in
             // it alongside the main texture and the eye flag.
             _mesh.SetPropertyBlock(this.propBlock);
+        }
+
+        /// <summary>
+        /// Takes the native vertex and UV buffers, and gives the front mesh, and the back mesh when
+        /// double buffering, their vertices and then their triangles.
+        /// </summary>
+        unsafe void InitializeMeshBuffers()
+        {
+            _vertexPtr = _nativeModel.GetArtmeshVertexBuffer(MeshIndex);
+            _uvsPtr = _nativeModel.GetArtmeshUVsBuffer(MeshIndex);
+            _tempBuffer = new List<Vector3>(new Vector3[_nativeModel.GetArtmeshVertexCount(MeshIndex)]);
+
+            // Three 16-bit indices per triangle.
+            var indexPtr = (ushort*)_nativeModel.GetArtmeshIndicesBuffer(MeshIndex).ToPointer();
+            var triangles = new int[_nativeModel.GetArtmeshTriangleCount(MeshIndex) * 3];
+            for (int i = 0; i < triangles.Length; ++i)
+                triangles[i] = indexPtr[i];
+
+            UpdatePositions();
+            unityMesh.SetTriangles(triangles, 0);
+            if (backMesh != null)
+            {
+                backMesh.SetVertices(_tempBuffer);
+                backMesh.SetTriangles(triangles, 0);
+            }
         }
 
         /// <summary>

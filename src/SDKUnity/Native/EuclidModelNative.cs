@@ -513,7 +513,7 @@ namespace live2d.Euclid.SDKUnity.Native
             {
                 var mesh = _euclidMeshList[index];
                 var currentMeshStatus = mesh.status;
-                if (currentMeshStatus == EuclidMesh.MeshStatus.Disabled) { continue; }
+                if (currentMeshStatus == EuclidMesh.MeshStatus.Discard) { continue; }
 
                 if (currentMeshStatus == EuclidMesh.MeshStatus.UpdateOnly && !hasEnableMaskedMesh[index])
                 {

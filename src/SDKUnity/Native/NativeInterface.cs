@@ -51,6 +51,19 @@ namespace live2d.Euclid.SDKUnity.Native {
 		}
 
 
+		unsafe delegate void FillString(byte* buffer);
+
+		/// <summary>
+		/// Lets fill write a string of length bytes and its trailing zero into a buffer, and
+		/// decodes the length bytes.
+		/// </summary>
+		static unsafe string getString(int length, FillString fill) {
+			byte* buffer = stackalloc byte[length + 1];
+			fill(buffer);
+			return StringUtil.GetString(buffer, length);
+		}
+
+
 		// U3BeanBody * ecdCreateBody(
 		//     const void * pBuf,
 		//     int bufLen
@@ -214,6 +227,12 @@ namespace live2d.Euclid.SDKUnity.Native {
               int index,
               byte* textureName);
 
+		internal static unsafe string ecdGetTextureNameStatic(
+				IntPtr body,
+				int index) {
+			return getString(ecdGetTextureNameLengthStatic(body, index), buffer => ecdGetTextureNameStatic(body, index, buffer));
+		}
+
 
 		// int ecdGetCanvasRootJointNameLengthStatic(
 		//     U3BeanBody * pU3BeanBody
@@ -240,6 +259,11 @@ namespace live2d.Euclid.SDKUnity.Native {
 		internal static extern unsafe void ecdGetCanvasRootJointNameStatic(
               IntPtr body,
               byte* jointName);
+
+		internal static unsafe string ecdGetCanvasRootJointNameStatic(
+				IntPtr body) {
+			return getString(ecdGetCanvasRootJointNameLengthStatic(body), buffer => ecdGetCanvasRootJointNameStatic(body, buffer));
+		}
 
 
 		// ecdJointAxisType_t ecdGetRootJointAxisTypeStatic(
@@ -387,6 +411,12 @@ namespace live2d.Euclid.SDKUnity.Native {
               int index,
               byte* meshId);
 
+		internal static unsafe string ecdGetArtmeshId(
+				IntPtr model,
+				int index) {
+			return getString(ecdGetArtmeshIdLength(model, index), buffer => ecdGetArtmeshId(model, index, buffer));
+		}
+
 		// int ecdGetArtmeshSortingOrder(
 		//       U3Model * pU3Model,
 		//       int index
@@ -484,6 +514,13 @@ namespace live2d.Euclid.SDKUnity.Native {
               int index,
               int maskIndex,
               byte* maskId);
+
+		internal static unsafe string ecdGetArtmeshClippingMaskId(
+				IntPtr model,
+				int index,
+				int maskIndex) {
+			return getString(ecdGetArtmeshClippingMaskIdLength(model, index, maskIndex), buffer => ecdGetArtmeshClippingMaskId(model, index, maskIndex, buffer));
+		}
  
  
 		// void* ecdGetArtmeshClippingMaskOverlaps(
@@ -641,6 +678,12 @@ namespace live2d.Euclid.SDKUnity.Native {
               int index,
               byte* name);
 
+		internal static unsafe string ecdGetParameterNameStatic(
+				IntPtr body,
+				int index) {
+			return getString(ecdGetParameterNameLengthStatic(body, index), buffer => ecdGetParameterNameStatic(body, index, buffer));
+		}
+
 
 		// ecdParameterInfo_t ecdGetParameterInfoStatic(
 		//     U3BeanBody * pU3BeanBody,
@@ -720,6 +763,15 @@ namespace live2d.Euclid.SDKUnity.Native {
               IntPtr model,
               byte* name);
 
+		internal static unsafe float ecdGetParameterValue(
+				IntPtr model,
+				string name) {
+			int count = StringUtil.GetNTBSCount(name);
+			byte* buffer = stackalloc byte[count];
+			StringUtil.GetNTBS(name, buffer, count);
+			return ecdGetParameterValue(model, buffer);
+		}
+
 
 		// bool ecdSetParameterValue(
 		//     U3Model * pU3Model,
@@ -742,6 +794,16 @@ namespace live2d.Euclid.SDKUnity.Native {
               IntPtr model,
               byte* name,
               float value);
+
+		internal static unsafe bool ecdSetParameterValue(
+				IntPtr model,
+				string name,
+				float value) {
+			int count = StringUtil.GetNTBSCount(name);
+			byte* buffer = stackalloc byte[count];
+			StringUtil.GetNTBS(name, buffer, count);
+			return ecdSetParameterValue(model, buffer, value);
+		}
 
 
 		// bool ecdAddParameterValue(
@@ -871,6 +933,12 @@ namespace live2d.Euclid.SDKUnity.Native {
               int index,
               byte* name);
 
+		internal static unsafe string ecdGetPhysicsPointNameStatic(
+				IntPtr body,
+				int index) {
+			return getString(ecdGetPhysicsPointNameLengthStatic(body, index), buffer => ecdGetPhysicsPointNameStatic(body, index, buffer));
+		}
+
 
 		// int          ecdGetPhysicsPointParentIndexStatic(
 		//     U3BeanBody * pU3BeanBody,
@@ -963,6 +1031,12 @@ namespace live2d.Euclid.SDKUnity.Native {
               int boneIndex,
               byte* boneName);
 
+		internal static unsafe string ecdGetBoneName(
+				IntPtr model,
+				int boneIndex) {
+			return getString(ecdGetBoneNameLength(model, boneIndex), buffer => ecdGetBoneName(model, boneIndex, buffer));
+		}
+
 
 		// int ecdGetBoneTargetJointNameLength(
 		//     U3Model * pU3Model,
@@ -994,6 +1068,12 @@ namespace live2d.Euclid.SDKUnity.Native {
               IntPtr model,
               int boneIndex,
               byte* jointName);
+
+		internal static unsafe string ecdGetBoneTargetJointName(
+				IntPtr model,
+				int boneIndex) {
+			return getString(ecdGetBoneTargetJointNameLength(model, boneIndex), buffer => ecdGetBoneTargetJointName(model, boneIndex, buffer));
+		}
 		
 		
 		// ecdPhysicsPointType_t ecdGetBonePointType(
