@@ -784,19 +784,16 @@ namespace live2d.Euclid.SDKUnity.Native
             disposed = true;
 
             // The flag is set before waking the worker, so the worker sees it after WaitOne and
-            // leaves the loop instead of running another frame.
+            // leaves the loop instead of running another frame. It is joined before the release,
+            // since it may still be in the frame that the last Draw released.
             if (workerThread != null)
             {
                 terminateWorker = true;
                 workerGoAhead.Set();
+                workerThread.Join();
             }
 
             NativeInterface.ecdRelease(InternalModelPtr);
-
-            if (workerThread != null)
-            {
-                workerThread.Join();
-            }
         }
 
         public void Dispose()
