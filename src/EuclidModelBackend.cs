@@ -37,10 +37,11 @@ namespace live2d.Euclid {
 			// For RenderOrderAccessor
 			this.anchor.transform.parent = this.parent;
 
-			// On failure the anchor is kept but the model is not initialized; any later Rendering
-			// call would dereference a null native model.
+			// On failure the anchor is kept but made inactive, so the camera skips this backend as
+			// it skips any inactive anchor.
 			if (this.CreateModel () == false) {    // load Euclid Model
 				Debug.LogError("[Live2D Euclid] Failed to load model.");
+				this.anchor.SetActive(false);
 				return;
 			}
 
