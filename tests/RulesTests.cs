@@ -5,7 +5,7 @@ using Xunit;
 
 namespace EuclidSDK.Tests {
 	public class RulesTests {
-		static void AssertNear(Vector3 expected, Vector3 actual) {
+		internal static void AssertNear(Vector3 expected, Vector3 actual) {
 			Assert.True(Vector3.Distance(expected, actual) < 1e-3f, $"expected {expected}, got {actual}");
 		}
 
