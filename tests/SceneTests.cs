@@ -87,6 +87,20 @@ namespace EuclidSDK.Tests {
 		}
 
 		[Fact]
+		public void TheCameraBackendAddsTheOffsetsToTheHeadAngles() {
+			var model = Program.CreateModel(AssetTests.ModelFile());
+			model.configure.HeadJointAxis = EuclidModelConfig.HeadJointAxisType.Y_up;
+			scene.Add(model);
+			var cameraBackend = new EuclidCameraBackend(false);
+			var backend = new EuclidModelBackend(model.configure, model.transform);
+			cameraBackend.registerEuclidModel(backend);
+			cameraBackend.InitializeModel(new GameObject("Camera", typeof(Camera)).transform);
+			cameraBackend.LateUpdateEuclidModelParameter(thirtyDegreesRight, 5, -5);
+			Assert.Equal((35, -5), (Math.Round(backend.getParameterValue("PARAM_JOINT_X")), Math.Round(backend.getParameterValue("PARAM_JOINT_Y"))));
+			backend.Destroy();
+		}
+
+		[Fact]
 		public void ParametersAreSetThroughTheBackendAndTheActiveParameterObjects() {
 			var (model, camera) = Show();
 			var backend = Backend(camera);
