@@ -388,15 +388,8 @@ void ecdInitContext(Model *model) {
 	for (int i = 0; i < model->body->parameterCount; i++) { model->values[i] = model->body->parameters[i].info.dephault; }
 }
 
-/* Nothing is deformed: the vertex and UV buffers get the file's vertices again. */
-bool ecdUpdate(Model *model) {
-	for (int i = 0; i < model->body->meshCount; i++) {
-		const Mesh *mesh = &model->body->meshes[i];
-		memcpy(model->positions[i], mesh->positions, (size_t)mesh->vertexCount * sizeof(ecdVector3_t));
-		memcpy(model->uvs[i], mesh->uvs, (size_t)mesh->vertexCount * sizeof(ecdVector2_t));
-	}
-	return true;
-}
+/* Nothing is deformed: the vertex and UV buffers keep the file's vertices that ecdSetBody copied. */
+bool ecdUpdate(Model *model) { return model->body != NULL; }
 
 bool ecdDrawEachLayer(Model *model) { return model->body != NULL; }
 
