@@ -21,11 +21,11 @@ namespace live2d.Euclid
 			foreach (var model in Models) {
 				var backend = new EuclidModelBackend(model.configure, model.transform);
 				cameraBackend.registerEuclidModel(backend);
-				if (profiler != null) {
+				cameraBackend.InitializeModel(transform, backend);
+				if (profiler != null && backend.enabled) {
 					profiler.Add(backend);
 				}
 			}
-			cameraBackend.InitializeModel(transform);
 		}
 
 		void Update () {

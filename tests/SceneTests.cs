@@ -42,7 +42,7 @@ namespace EuclidSDK.Tests {
 
 		void Frame() { Program.PlayFrame(1 / 30f, scene.ToArray()); }
 
-		static EuclidModelBackend Backend(EuclidCamera camera, int index = 0) { return camera.GetComponent<ModelProfiler>()[index].backend; }
+		static EuclidModelBackend Backend(EuclidCamera camera) { return camera.GetComponent<ModelProfiler>()[0].backend; }
 		static MeshRenderer Renderer(Component parent, string name) { return Program.MeshRenderers(parent.transform).First(r => r.name == name); }
 		static IEnumerable<Transform> Children(Transform parent) { return Enumerable.Range(0, parent.childCount).Select(parent.GetChild); }
 
@@ -265,9 +265,13 @@ namespace EuclidSDK.Tests {
 				model.configure.HeadJointAxis = EuclidModelConfig.HeadJointAxisType.Y_up;
 				var camera = Program.CreateCamera(thirtyDegreesRight, false, broken, model);
 				Play(broken, model, camera);
-				Assert.Contains("Failed to load model.", errors.ToString());
-				Assert.Contains("Model has no valid texture resource ID.", errors.ToString());
-				Assert.Equal(30, Math.Round(Backend(camera, 1).getParameterValue("PARAM_JOINT_X")));
+				Frame();
+				Frame();
+				Assert.Collection(errors.ToString().Split(Environment.NewLine, StringSplitOptions.RemoveEmptyEntries),
+					line => Assert.EndsWith("Failed to load model.", line), line => Assert.EndsWith("Model has no valid texture resource ID.", line));
+				var stat = Assert.Single(camera.GetComponent<ModelProfiler>());
+				Assert.True(stat.update > TimeSpan.Zero && stat.render > TimeSpan.Zero);
+				Assert.Equal(30, Math.Round(stat.backend.getParameterValue("PARAM_JOINT_X")));
 				Assert.True(Renderer(model, "bare").enabled);
 			} finally {
 				Console.SetError(stderr);
