@@ -101,10 +101,13 @@ namespace live2d.Euclid {
 		}
 
 		/// <summary>
-		/// The finalizer runs on the GC thread, where Unity object calls may not be allowed.
+		/// The finalizer runs on the GC thread, where Unity object calls are not allowed, so it
+		/// releases only the native model and leaves the scene objects to Close.
 		/// </summary>
 		~EuclidModelBackend () {
-			this.Destroy ();
+			if (this.eModelNative != null) {
+				this.eModelNative.Dispose ();
+			}
 		}
 
 		// Rendering
