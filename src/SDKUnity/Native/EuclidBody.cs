@@ -42,8 +42,9 @@ internal class EuclidBody : IDisposable
         }
         disposed = true;
         // rootOffset is cleared after it is destroyed, so later code sees null rather than a
-        // destroyed object.
-        if ( configure.rootOffset != null ) {
+        // destroyed object. The finalizer runs on the GC thread, where the engine may not be
+        // called, so only Dispose() destroys it.
+        if ( disposing && configure.rootOffset != null ) {
             UnityEngine.Object.Destroy(configure.rootOffset.gameObject);
             configure.rootOffset = null;
         }
