@@ -158,7 +158,7 @@ namespace EuclidSDK.Tests {
 		}
 
 		[Fact]
-		public void MasksOfTheSameMeshesAndThresholdShareATileAndNewTilesFillTheChannelsInTurn() {
+		public void MasksOfTheSameMeshesAndThresholdShareATileAndNewTilesFillTheChannelsInTurnUntilThePoolIsFull() {
 			var text = new StringBuilder("euclid 1\ncanvas 100 100 1 50 50 0 0 0\ntexture t.png\n");
 			var triangle = "v 0 0 0 0 0\nv 1 0 0 1 0\nv 0 1 0 0 1\ntri 0 1 2\n";
 			text.Append("mesh m0 0 0 0 0 0\n" + triangle);
@@ -171,6 +171,10 @@ namespace EuclidSDK.Tests {
 			Assert.Equal(new[] { (0f, 0f, 0f), (0, 0, 0.5f), (0, 0.5f, 0), (0, 0.5f, 0.5f), (1, 0, 0), (1, 0, 0.5f), (0, 0, 0) },
 				tiles.Select(t => (t.Item1, t.Item2.z, t.Item2.w)));
 			Assert.Equal(6, Graphics.lastExecuted.Count(command => command == "DrawMesh m0"));
+
+			var (full, _) = Show(config => config.MaskDivider = 0, text.ToString());
+			Assert.Equal(new[] { 0f, 1, 2, 3, 0, 0, 0 }, Enumerable.Range(1, thresholds.Length).Select(i => Properties(Renderer(full, "m" + i)).GetFloat("euclid_MaskChannel")));
+			Assert.Equal(4, Graphics.lastExecuted.Count(command => command == "DrawMesh m0"));
 		}
 
 		[Fact]

@@ -116,6 +116,9 @@ namespace live2d.Euclid.SDKUnity.Graphics {
 			int foundIndex = FindTile(masks, threshold);
 
 			if(foundIndex < 0) {
+				// A full pool gives an unused tile, which is never drawn into, rather than a tile
+				// past the array or beyond the fourth channel.
+				if(usedTile == TilesUpto) { return default(Tile); }
 				Vector4 bounds = MaskBounds(masks);
 				return AllocateTile(threshold, meshIndex, bounds);
 			} else {
