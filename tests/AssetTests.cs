@@ -75,7 +75,7 @@ namespace EuclidSDK.Tests {
 			var face = new Texture2D(1, 1) { name = "face" };
 			var config = new EuclidModelConfig {
 				EuclidFile = ModelFile(),
-				TextureList = new[] { new Texture2D(1, 1) { name = "hair.png" }, face }
+				TextureList = new[] { null, new Texture2D(1, 1) { name = "hair.png" }, face }
 			};
 			Assert.Equal(new[] { face, null }, EuclidBody.GetInstance(config).TextureList);
 		}

@@ -268,7 +268,7 @@ internal class EuclidBody : IDisposable
             // The name match is case-sensitive, and if several textures share a name, the first
             // one in the configured list is used.
             int index = Array.FindIndex(
-                configure.TextureList, (Texture2D tex) => {return tex.name == name;}
+                configure.TextureList, (Texture2D tex) => {return tex != null && tex.name == name;}
             );
             if ( index == -1 ) {
                 continue;
