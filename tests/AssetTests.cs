@@ -56,7 +56,7 @@ namespace EuclidSDK.Tests {
 			Assert.Equal(new[] { -1, 0, 1, 1, 1 }, points.Select(p => p.parent));
 			Assert.Equal(new[] { PhysicsPointType.Control, PhysicsPointType.Control }, points.Take(2).Select(p => p.type));
 			Assert.Equal(new[] { false, false, true, false, false }, points.Select(p => p.isCollider));
-			Assert.Equal(new Vector3(-1, 2, 3), points[3].position);
+			Assert.Equal(new Vector3(1, 2, 3), points[3].position);
 		}
 
 		[Fact]

@@ -361,15 +361,14 @@ internal class EuclidBody : IDisposable
         int length = (int)_getPhysicsPointCount( handle );
         var points = new PointInfo[length];
         for ( int i = 0; i < length; ++i ) {
-            // position.x ends up equal to the native value: the getter negates x and the line
-            // below negates it again. For example, a native x of 2 gives -2 from
-            // GetPhysicsPointInitialPosition but 2 here.
+            // The native position is read as is and its x negated below, as
+            // GetPhysicsPointInitialPosition does. For example, a native x of 2 gives -2.
             points[i] = new PointInfo{
                 name = _getPhysicsPointName( handle, i ),
                 parent = _getPhysicsPointParentIndex( handle, i ),
                 type = _getPhysicsPointType( handle, i ),
                 isCollider = _getPhysicsPointIsCollider( handle, i ),
-                position = _getPhysicsPointInitialPosition( handle, i )
+                position = NativeInterface.ecdGetPhysicsPointInitialPositionStatic( handle, i )
             };
             // Inverted x axis.
             points[i].position.x = -points[i].position.x;
