@@ -152,7 +152,7 @@ namespace UnityEngine.Rendering {
 	public class SortingGroup : Component { }
 
 	/// <summary>
-	/// Records its commands as text, one a line, until Clear.
+	/// Records its commands as text, one a line, until Clear or Release.
 	/// </summary>
 	public class CommandBuffer {
 		internal readonly List<string> commands = new List<string>();
@@ -174,5 +174,6 @@ namespace UnityEngine.Rendering {
 		public void BeginSample(string name) { commands.Add("BeginSample " + name); }
 		public void EndSample(string name) { commands.Add("EndSample " + name); }
 		public void Clear() { commands.Clear(); }
+		public void Release() { commands.Clear(); }
 	}
 }

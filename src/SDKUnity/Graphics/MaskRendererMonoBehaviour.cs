@@ -43,6 +43,6 @@ namespace live2d.Euclid.SDKUnity.Graphics {
 		void OnDisable() {
 			if(Texture != null) { Texture.DiscardContents(); }
 		}
-		void OnDestroy() { destroyTexture(); }
+		void OnDestroy() { destroyTexture(); _buffer.Release(); }
 	}
 }
