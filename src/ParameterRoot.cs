@@ -7,7 +7,7 @@ namespace live2d.Euclid{
 		internal void GatherParameters(EuclidModelNative model){
 			// Only direct children are read; nested parameter objects are ignored.
 			for(int i =0,l=this.transform.childCount;i!=l;i++){
-				var target = (this.transform as Transform).GetChild(i);
+				var target = this.transform.GetChild(i);
 				if(target.gameObject.activeInHierarchy==false)
 					continue;
 				var parameterObject = target.GetComponent<ParameterObject>();

@@ -85,7 +85,7 @@ namespace live2d.Euclid.SDKUnity.Native
 
         internal Mesh unityMesh => _mesh.frontMesh;
         internal Mesh backMesh => _mesh.backMesh;
-        internal GameObject gameObject => (GameObject)_mesh;
+        internal GameObject gameObject => _mesh;
 
         // ---- ---- ---- ---- ----
         // ステンシルマスク
@@ -236,7 +236,7 @@ namespace live2d.Euclid.SDKUnity.Native
             }
 
             // dynamic-batching回避
-            propBlock.SetFloat("EUCLID_INTERNAL_prevent_dynamic_batching", (float)MeshIndex);
+            propBlock.SetFloat("EUCLID_INTERNAL_prevent_dynamic_batching", MeshIndex);
         }
 
         public void SetMaskProperty(Texture texture, TilePool.Tile tile, float tileScale, float baseLength)
@@ -568,7 +568,7 @@ namespace live2d.Euclid.SDKUnity.Native
                 var prop = new MaterialPropertyBlock();
                 // The eye flag is read back from the main block, so SetCommonMaterialProperty must
                 // have run through Initialize before this call.
-                SetCommonMaterialProperty(prop, propBlock.GetFloat(isRightEye) == 0 ? false : true);
+                SetCommonMaterialProperty(prop, propBlock.GetFloat(isRightEye) != 0);
                 var meshes = _nativeModel._euclidMeshList;
                 for (int i = 0, l = _maskRenderer.Length; i < l; i++)
                 {
