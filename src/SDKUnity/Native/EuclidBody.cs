@@ -113,9 +113,7 @@ internal class EuclidBody : IDisposable
 
     private static Vector3 _getCanvasOffset( IntPtr handle )
     {
-        NativeInterface.ecdVector3_t cv;
-        cv = NativeInterface.ecdGetCanvasOffsetStatic( handle );
-        return cv;
+        return NativeInterface.ecdGetCanvasOffsetStatic( handle );
     }
     public Vector3 GetCanvasOffset()
     {
@@ -128,9 +126,7 @@ internal class EuclidBody : IDisposable
 
     private static Vector2 _getCanvasSize( IntPtr handle )
     {
-        NativeInterface.ecdSize_t cv;
-        cv = NativeInterface.ecdGetCanvasSizeStatic( handle );
-        return cv;
+        return NativeInterface.ecdGetCanvasSizeStatic( handle );
     }
     public Vector2 GetCanvasSize()
     {
@@ -143,9 +139,7 @@ internal class EuclidBody : IDisposable
 
     private static Vector2 _getCanvasCenter( IntPtr handle )
     {
-        NativeInterface.ecdVector2_t cv;
-        cv = NativeInterface.ecdGetCanvasCenterStatic( handle );
-        return cv;
+        return NativeInterface.ecdGetCanvasCenterStatic( handle );
     }
     public Vector2 GetCanvasCenter()
     {

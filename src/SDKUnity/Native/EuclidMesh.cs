@@ -294,9 +294,9 @@ namespace live2d.Euclid.SDKUnity.Native
         {
             var uvPtr = (Vector2*)_uvsPtr.ToPointer();
 
-            // The second declaration is a discard; only offset and length drive the loop, and the
-            // vertices covered are the sum of the submesh vertex counts.
-            int offset = 0, _ = _tempBuffer.Count, length;
+            // Only offset and length drive the loop, so the vertices covered are the sum of the
+            // submesh vertex counts.
+            int offset = 0, length;
             var submeshNum = (int)_nativeModel.GetArtmeshSubmeshCount(MeshIndex);
             for (var submeshIndex = 0; submeshIndex < submeshNum; ++submeshIndex)
             {

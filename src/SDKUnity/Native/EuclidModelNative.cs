@@ -293,8 +293,7 @@ namespace live2d.Euclid.SDKUnity.Native
             for (int i = 0, num = _targetFBXBoneList.Count; i < num; i++)
             {
                 var bone = _targetFBXBoneList[i];
-                var t = bone.mode;
-                if (t != NativeInterface.ecdPhysicsPointType_t.Control)
+                if (bone.mode != NativeInterface.ecdPhysicsPointType_t.Control)
                 {
                     continue;
                 }
