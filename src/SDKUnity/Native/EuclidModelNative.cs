@@ -96,9 +96,9 @@ namespace live2d.Euclid.SDKUnity.Native
             }
             else if (threading)
             {
-                // The worker reads ocupiteClock, not clock, so it gets a copy taken while it is
+                // The worker reads updateClock, not clock, so it gets a copy taken while it is
                 // idle and is unaffected by Update writing clock during the next frame.
-                ocupiteClock = clock;
+                updateClock = clock;
                 ApplyPendingParameterValues();
                 // This runs on the main thread because _updateBones reads Unity Transforms and the
                 // camera. Parameters are applied before it, and rotation overrides within it
@@ -301,7 +301,7 @@ namespace live2d.Euclid.SDKUnity.Native
             }
 
             SetRootJointPosture(configure.rootOffset, configure.rootRotation);
-            NativeInterface.ecdSetPhysicsElapsedTime(InternalModelPtr, ocupiteClock.deltaTime);
+            NativeInterface.ecdSetPhysicsElapsedTime(InternalModelPtr, updateClock.deltaTime);
             NativeInterface.ecdUpdateInformation3D(InternalModelPtr);
         }
 
@@ -426,7 +426,7 @@ namespace live2d.Euclid.SDKUnity.Native
             public float deltaTime;
         }
         ClockData clock;
-        ClockData ocupiteClock;
+        ClockData updateClock;
 
 
         public void Update()
@@ -435,10 +435,10 @@ namespace live2d.Euclid.SDKUnity.Native
             clock.time = (long)(Time.time * 1000);
             clock.deltaTime = Time.deltaTime;
             // With threading on, this only records the time; the worker picks it up through
-            // ocupiteClock in wakeUpdateThread.
+            // updateClock in wakeUpdateThread.
             if (threading) { return; }
 
-            ocupiteClock = clock;
+            updateClock = clock;
 
             _updateBones();
             _update();
@@ -447,7 +447,7 @@ namespace live2d.Euclid.SDKUnity.Native
         private void _update()
         {
             _stopwatchUpdate.Start();
-            NativeInterface.ecdSetClock(ocupiteClock.time);
+            NativeInterface.ecdSetClock(updateClock.time);
             var distanceSetting = configure.DistanceMapping;
             NativeInterface.ecdSetDistanceMapping(InternalModelPtr,
                 (NativeInterface.ecdMappingMethod_t)distanceSetting.method,
