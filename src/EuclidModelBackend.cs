@@ -196,10 +196,10 @@ namespace live2d.Euclid {
 
 			// Offsets are converted into the other handedness, rotated, then converted back to
 			// Unity space.
-			Vector3 magnification = configure.rootRotation.ConvertLR() * body.GetCanvasOffset ();
-			magnification = magnification.ConvertLR ();
+			Vector3 offset = configure.rootRotation.ConvertLR() * body.GetCanvasOffset ();
+			offset = offset.ConvertLR ();
 			this.configure.rootOffset.SetParent (this.GetRootJoint (), false);
-			this.configure.rootOffset.localPosition = Vector3.Scale (magnification, this.transform.lossyScale);
+			this.configure.rootOffset.localPosition = Vector3.Scale (offset, this.transform.lossyScale);
 
 			this.configure.CenterPosition = body.GetCanvasCenter ();
 		}
@@ -225,27 +225,27 @@ namespace live2d.Euclid {
 
 		// UpdateRootRotation
 		internal void UpdateRootRotation () {
-			Quaternion parenthesesRoot = Quaternion.identity;	// root up = z
+			Quaternion axisRotation = Quaternion.identity;	// root up = z
 			// Y_up, the default, keeps identity.
 			switch (this.configure.HeadJointAxis) {
 				case EuclidModelConfig.HeadJointAxisType.X_up:
-					parenthesesRoot = Quaternion.Euler (-90, 90, 0);
+					axisRotation = Quaternion.Euler (-90, 90, 0);
 					break;
 				case EuclidModelConfig.HeadJointAxisType.Z_up:
-					parenthesesRoot = Quaternion.Euler (-90, 180, 0);
+					axisRotation = Quaternion.Euler (-90, 180, 0);
 					break;
 				case EuclidModelConfig.HeadJointAxisType.X_down:
-					parenthesesRoot = Quaternion.Euler (-90, 0, -90);
+					axisRotation = Quaternion.Euler (-90, 0, -90);
 					break;
 				case EuclidModelConfig.HeadJointAxisType.Y_down:
-					parenthesesRoot = Quaternion.Euler (0, 0, 180);
+					axisRotation = Quaternion.Euler (0, 0, 180);
 					break;
 				case EuclidModelConfig.HeadJointAxisType.Z_down:
-					parenthesesRoot = Quaternion.Euler (-90, 0, 0);
+					axisRotation = Quaternion.Euler (-90, 0, 0);
 					break;
 			}
 			// HeadRotation in degrees is undone as yaw after the axis is remapped.
-			configure.rootRotation = parenthesesRoot * Quaternion.Euler (0, -configure.HeadRotation, 0);	// cancel rot
+			configure.rootRotation = axisRotation * Quaternion.Euler (0, -configure.HeadRotation, 0);	// cancel rot
 		}
 
 		internal Vector3 AdjustEulerAngle (Vector3 value) {
