@@ -515,7 +515,7 @@ namespace live2d.Euclid.SDKUnity.Native
             prop.SetFloat(meshScaleFactor, configure.EuclidMeshScale);
         }
 
-        Material choiseMaterial(Material model, Material mask, Material ssMask)
+        Material chooseMaterial(Material model, Material mask, Material ssMask)
         {
             if (HasStencil()) // モデルにマスク情報がある場合は使う。
             {
@@ -544,13 +544,13 @@ namespace live2d.Euclid.SDKUnity.Native
             switch (BlendingMode)
             {
                 case BlendMode.Normal:
-                    material = choiseMaterial(configure.ModelNormalMaterial, configure.ModelMaskedNormalMaterial, configure.ModelSSMaskedNormalMaterial);
+                    material = chooseMaterial(configure.ModelNormalMaterial, configure.ModelMaskedNormalMaterial, configure.ModelSSMaskedNormalMaterial);
                     break;
                 case BlendMode.Multiply:
-                    material = choiseMaterial(configure.ModelMultiplyMaterial, configure.ModelMaskedMultiplyMaterial, configure.ModelSSMaskedMultiplyMaterial);
+                    material = chooseMaterial(configure.ModelMultiplyMaterial, configure.ModelMaskedMultiplyMaterial, configure.ModelSSMaskedMultiplyMaterial);
                     break;
                 case BlendMode.Additive:
-                    material = choiseMaterial(configure.ModelAdditiveMaterial, configure.ModelMaskedAdditiveMaterial, configure.ModelSSMaskedAdditiveMaterial);
+                    material = chooseMaterial(configure.ModelAdditiveMaterial, configure.ModelMaskedAdditiveMaterial, configure.ModelSSMaskedAdditiveMaterial);
                     break;
             }
             _mesh.sharedMaterial = material;
