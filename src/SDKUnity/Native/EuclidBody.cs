@@ -355,17 +355,14 @@ internal class EuclidBody : IDisposable
         int length = (int)_getPhysicsPointCount( handle );
         var points = new PointInfo[length];
         for ( int i = 0; i < length; ++i ) {
-            // The native position is read as is and its x negated below, as
-            // GetPhysicsPointInitialPosition does. For example, a native x of 2 gives -2.
+            // The position getter inverts the x axis once. For example, a native x of 2 gives -2.
             points[i] = new PointInfo{
                 name = _getPhysicsPointName( handle, i ),
                 parent = _getPhysicsPointParentIndex( handle, i ),
                 type = _getPhysicsPointType( handle, i ),
                 isCollider = _getPhysicsPointIsCollider( handle, i ),
-                position = NativeInterface.ecdGetPhysicsPointInitialPositionStatic( handle, i )
+                position = _getPhysicsPointInitialPosition( handle, i )
             };
-            // Inverted x axis.
-            points[i].position.x = -points[i].position.x;
         }
         return points;
     }
